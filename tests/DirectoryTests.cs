@@ -53,6 +53,7 @@ public class DirectoryTests
         var Rows = (JArray)await Proxy.GetQueryAsync(Session, new Expression() { ExpressionString = "Name <> 'music'" });
         Assert.Equal("docs", (String)Rows.Single()["Name"]);
         Assert.Null(await Proxy.GetAsync(Session, new Expression() { ExpressionString = " " }));
+        Assert.Null(await Proxy.GetAsync(Session, new Expression() { ExpressionString = "Name =" }));
     }
 
     [Fact]
