@@ -125,10 +125,12 @@ namespace com.galnotia.sw.client.proxy.standard
                 {
                     if (Data == null)
                     {
-                        // Unlike the GET helper, the POST helpers deserialize the body whatever
-                        // the status code, so an error body may parse into an object or throw and
-                        // yield default.
+                        // As in the GET helper, any status other than 200 returns default before
+                        // the body is read.
                         var Result = await HttpClient.PostAsync(Url, null);
+
+                        if (Result.StatusCode != HttpStatusCode.OK)
+                            return default;
 
                         var ResultContent = await Result.Content.ReadAsStringAsync();
                         return JsonConvert.DeserializeObject<TE>(ResultContent);
@@ -139,6 +141,9 @@ namespace com.galnotia.sw.client.proxy.standard
                         StringContent.Headers.ContentType = new MediaTypeHeaderValue(MEDIA_TYPE_HEADER_JSON);
 
                         var Result = await HttpClient.PostAsync(Url, StringContent);
+
+                        if (Result.StatusCode != HttpStatusCode.OK)
+                            return default;
 
                         var ResultContent = await Result.Content.ReadAsStringAsync();
                         return JsonConvert.DeserializeObject<TE>(ResultContent);
@@ -159,6 +164,9 @@ namespace com.galnotia.sw.client.proxy.standard
                     {
                         var Result = await HttpClient.PostAsync(Url, null);
 
+                        if (Result.StatusCode != HttpStatusCode.OK)
+                            return default;
+
                         var ResultContent = await Result.Content.ReadAsStringAsync();
                         return JsonConvert.DeserializeObject<TE>(ResultContent);
                     }
@@ -169,6 +177,9 @@ namespace com.galnotia.sw.client.proxy.standard
                         StringContent.Headers.ContentType = new MediaTypeHeaderValue(MEDIA_TYPE_HEADER_JSON);
 
                         var Result = await HttpClient.PostAsync(Url, StringContent);
+
+                        if (Result.StatusCode != HttpStatusCode.OK)
+                            return default;
 
                         var ResultContent = await Result.Content.ReadAsStringAsync();
                         return JsonConvert.DeserializeObject<TE>(ResultContent);
@@ -209,6 +220,9 @@ namespace com.galnotia.sw.client.proxy.standard
                         }
 
                         var Result = await HttpClient.PostAsync(Url, MultipartFormDataContent);
+
+                        if (Result.StatusCode != HttpStatusCode.OK)
+                            return default;
 
                         var ResultContent = await Result.Content.ReadAsStringAsync();
                         return JsonConvert.DeserializeObject<TE>(ResultContent);

@@ -54,6 +54,7 @@ public class DirectoryTests
         Assert.Equal("docs", (String)Rows.Single()["Name"]);
         Assert.Null(await Proxy.GetAsync(Session, new Expression() { ExpressionString = " " }));
         Assert.Null(await Proxy.GetAsync(Session, new Expression() { ExpressionString = "Name =" }));
+        Assert.Null(await Proxy.GetQueryAsync(Session, new Expression() { ExpressionString = "Name =" }));
     }
 
     [Fact]
