@@ -33,7 +33,7 @@ namespace com.galnotia.sw.client.proxy.standard
             {
                 // Blocks on the async cache load. A failure here is swallowed, and if it throws,
                 // BaseUrl stays empty because the next line never runs.
-                var result = CacheGlobal.InitAsync().Result;         
+                CacheGlobal.InitAsync().Wait();
 
                 // BaseUrl has no trailing slash handling, so a value ending in "/" yields a double
                 // slash in every built URL.
