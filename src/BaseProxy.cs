@@ -94,7 +94,7 @@ namespace com.galnotia.sw.client.proxy.standard
                         // calls rely on.
                         var Result = await HttpClient.PostAsync(Url, null);
 
-                        return (Result.StatusCode == HttpStatusCode.OK) ? true : false;
+                        return Result.StatusCode == HttpStatusCode.OK;
                     }
 
                     var StringEntity = JsonConvert.SerializeObject(Data);
@@ -106,7 +106,7 @@ namespace com.galnotia.sw.client.proxy.standard
 
                         var Result = await HttpClient.PostAsync(Url, StringContent);
 
-                        return (Result.StatusCode == HttpStatusCode.OK) ? true : false;
+                        return Result.StatusCode == HttpStatusCode.OK;
                     }
                 }
             }
@@ -260,7 +260,7 @@ namespace com.galnotia.sw.client.proxy.standard
 
                         var Result = await HttpClient.PostAsync(Url, MultipartFormDataContent);
 
-                        return (Result.StatusCode == HttpStatusCode.OK) ? true : false;
+                        return Result.StatusCode == HttpStatusCode.OK;
                     }
                 }
             }
