@@ -9,6 +9,6 @@ namespace com.galnotia.sw.client.proxy.standard.local.morpheus
         /// <summary>
         /// Appended after the session id to form every endpoint for this record type.
         /// </summary>
-        public override String AppUrl => $"sw/local/morpheus/directory";
+        public override String AppUrl => "sw/local/morpheus/directory";
     }
 }
