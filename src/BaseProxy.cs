@@ -202,7 +202,7 @@ namespace com.galnotia.sw.client.proxy.standard
                 {
                     // An empty byte array or blank file name returns default without any request
                     // being made.
-                    if ((DataFile == null || DataFile?.Length == 0) || String.IsNullOrWhiteSpace(DataFileName))
+                    if ((DataFile == null || DataFile.Length == 0) || String.IsNullOrWhiteSpace(DataFileName))
                         return default;
 
                     using (var MultipartFormDataContent = new MultipartFormDataContent())
@@ -243,7 +243,7 @@ namespace com.galnotia.sw.client.proxy.standard
             {
                 using (var HttpClient = new HttpClient())
                 {
-                    if ((DataFile == null || DataFile?.Length == 0) || String.IsNullOrWhiteSpace(DataFileName))
+                    if ((DataFile == null || DataFile.Length == 0) || String.IsNullOrWhiteSpace(DataFileName))
                         return false;
 
                     using (var MultipartFormDataContent = new MultipartFormDataContent())

@@ -21,7 +21,7 @@ namespace com.galnotia.sw.client.proxy.standard.system
                     var Configuration = Entity.Read<ClientCacheGlobal>("", "", "");
 
                     // Settings with no connection list are treated as a load failure.
-                    if (Configuration == null || Configuration?.ClientConnections == null || Configuration?.ClientConnections.Count < 1)
+                    if (Configuration == null || Configuration.ClientConnections == null || Configuration.ClientConnections.Count < 1)
                         throw new Exception("The CacheGlobal config could not be loaded");
 
                     // A new entry is added on each successful call; repeated calls may add
@@ -51,7 +51,7 @@ namespace com.galnotia.sw.client.proxy.standard.system
                 {
                     var ClientCacheGlobal = Cache.Keys.Get<ClientCacheGlobal>();
 
-                    if (ClientCacheGlobal == null || ClientCacheGlobal?.ClientConnections == null || ClientCacheGlobal?.ClientConnections.Count < 1)
+                    if (ClientCacheGlobal == null || ClientCacheGlobal.ClientConnections == null || ClientCacheGlobal.ClientConnections.Count < 1)
                     {
                         var Result = await InitAsync();
 
